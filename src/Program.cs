@@ -72,8 +72,8 @@ namespace MonitorApp
         }
 
         /// <summary>
-        /// Returns null on read timeout, otherwise the text trimmed of surrounding whitespace,
-        /// possibly empty.
+        /// Reads until the reply's line ends. Returns null on read timeout, otherwise the text
+        /// trimmed of surrounding whitespace, possibly empty.
         /// </summary>
         private static async Task<string?> ReadFromSerialAsync(SerialPortStream serialPort)
         {
@@ -82,9 +82,12 @@ namespace MonitorApp
 
             try
             {
-                // Tenta ler o que estiver no buffer da porta
-                int bytesRead = await serialPort.ReadAsync(buffer, 0, buffer.Length);
-                responseBuilder.Append(Encoding.ASCII.GetString(buffer, 0, bytesRead));
+                // Lê o que chegar no buffer da porta até o fim da linha da resposta
+                do
+                {
+                    int bytesRead = await serialPort.ReadAsync(buffer, 0, buffer.Length);
+                    responseBuilder.Append(Encoding.ASCII.GetString(buffer, 0, bytesRead));
+                } while (!responseBuilder.ToString().Contains('\n'));
             }
             catch (TimeoutException)
             {

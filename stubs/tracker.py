@@ -1,10 +1,12 @@
 #!/usr/bin/env python3
 # Stands in for the GPS tracker on its USB-serial cable: a pseudo-terminal linked under
 # /dev/serial/by-id/ (needs root) that answers each #STATUS with the next line of the replies
-# file named by its argument. An empty line gives no answer; once the lines run out, the next
-# #STATUS removes the link and closes, as a pulled cable would.
+# file named by its argument, in 64-byte packets at the pace of a 19200 baud line. An empty line
+# gives no answer; once the lines run out, the next #STATUS removes the link and closes, as a
+# pulled cable would.
 import os
 import sys
+import time
 import tty
 
 LINK = '/dev/serial/by-id/usb_Prolific_Technology_Inc._USB-Serial_Controller-if00-port0'
@@ -33,5 +35,7 @@ while True:
             os.close(slave)
             sys.exit()
         reply = replies.pop(0)
-        if reply:
-            os.write(master, reply.encode('ascii') + b'\r\n')
+        data = reply.encode('ascii') + b'\r\n' if reply else b''
+        for at in range(0, len(data), 64):
+            os.write(master, data[at:at + 64])
+            time.sleep(64 / 1920)
