@@ -35,7 +35,8 @@ while True:
             os.close(slave)
             sys.exit()
         reply = replies.pop(0)
-        data = reply.encode('ascii') + b'\r\n' if reply else b''
-        for at in range(0, len(data), 64):
-            os.write(master, data[at:at + 64])
-            time.sleep(64 / 1920)
+        if reply:
+            data = reply.encode('ascii') + b'\r\n'
+            for at in range(0, len(data), 64):
+                os.write(master, data[at:at + 64])
+                time.sleep(64 / 1920)
