@@ -8,7 +8,6 @@ using RJCP.IO.Ports;
 namespace MonitorApp
 {
 
-    // Program.cs
     class Program
     {
         static async Task Main(string[] args)
